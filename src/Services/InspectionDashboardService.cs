@@ -1,6 +1,5 @@
 using MES.Framework.API.Components.InspectionDashboard;
 using MES.Framework.API.Components.InspectionReport;
-using MES.Framework.API.Interfaces;
 using MES.Framework.API.Models.InspectionDashboard;
 using MESF.Core.API.Models;
 using MESF.Core.API.Services;

@@ -143,12 +143,12 @@ namespace MES.Framework.API.Services
 
                         // 4. Production summary per section
                         column.Item().Component(new ProductionSummaryTableComponent(
-                            data.ProductionSummary, sectionFilter: null, framed: true));
+                            data.ProductionSummary, hiddenColumns: null));
                         column.Item().Height(18);
 
                         // 5. Campaigns / heats
                         column.Item().EnsureSpace(120).Component(new CampaignsTableComponent(
-                            data.Campaigns, sectionFilter: null));
+                            data.Campaigns, hiddenColumns: null));
                         column.Item().Height(18);
 
                         // 5b. Completed packages (all bundles produced this shift)

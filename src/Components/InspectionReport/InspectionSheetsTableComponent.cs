@@ -89,7 +89,7 @@ public class InspectionSheetsTableComponent(List<InspectionSheetRow> sheets) : I
     {
         BodyCell(table).Row(row =>
         {
-            InspectionDot.Section(row.ConstantItem(10).AlignMiddle(), sheet.SectionId);
+            InspectionDot.Section(row.ConstantItem(10).AlignMiddle(), sheet.SectionId, 7f);
             row.RelativeItem().Text(sheet.SectionName ?? "-").FontSize(8);
         });
     }

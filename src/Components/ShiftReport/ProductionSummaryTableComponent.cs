@@ -143,7 +143,7 @@ public class ProductionSummaryTableComponent : IComponent
                         table.Cell().BorderBottom(1).BorderColor("#e0e0e0").Padding(2).Row(cellRow =>
                         {
                             var sectionId = row.SectionId;
-                            var (bgColor, borderColor) = GanttChartComponent.GetColors(sectionId);
+                            var (bgColor, borderColor, _) = GanttChartComponent.GetColors(sectionId);
                             cellRow.ConstantItem(10).Height(8).Canvas((canvas, size) =>
                             {
                                 using var paint = new SKPaint

@@ -35,16 +35,17 @@ internal static class ShiftReportNumberFormatter
         return canCalculate && value.HasValue ? Fixed(value.Value, decimals) : "-";
     }
 
-    /// <summary>Fixed decimals, trailing zeros omitted (e.g. 10.50 → "10.5", 12.00 → "12").</summary>
-    public static string Trimmed(decimal value, int decimals, bool dashIfZero = false)
+    /// <summary>Fixed decimals, trailing zeros omitted (e.g. 10.50 → "10.5", 12.00 → "12").
+    /// forceThreeDigits false keeps this plain trimmed form.</summary>
+    public static string Trimmed(decimal value, int maxDecimals = 2, bool dashIfZero = false, bool forceThreeDigits = false)
     {
         if (dashIfZero && value == 0) return "-";
         // "#" places drop trailing zeros, e.g. 3.140 with 2 decimals gives "3.14" and 5.000 gives
         // "5".
-        return decimals <= 0 ? value.ToString("0") : value.ToString("0." + new string('#', decimals));
+        return maxDecimals <= 0 ? value.ToString("0") : value.ToString("0." + new string('#', maxDecimals));
     }
 
-    public static string PositiveTrimmed(decimal value, int decimals)
+    public static string PositiveTrimmed(decimal value, int decimals = 2)
     {
         // Zero and negative values both print as a dash.
         return value > 0 ? Trimmed(value, decimals) : "-";
@@ -72,7 +73,7 @@ internal static class ShiftReportNumberFormatter
         return canCalculate && value.HasValue ? PercentFixed(value.Value, decimals) : "-";
     }
 
-    public static string PercentTrimmed(decimal value, int decimals, bool dashIfZero = false)
+    public static string PercentTrimmed(decimal value, int decimals = 2, bool dashIfZero = false, bool forceThreeDigits = false)
     {
         var s = Trimmed(value, decimals, dashIfZero);
         return s == "-" ? s : s + "%";

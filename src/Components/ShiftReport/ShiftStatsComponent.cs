@@ -599,7 +599,7 @@ public class ShiftStatsComponent : IComponent
 
       // The shift end date is printed as stored, without the Eastern conversion used for the
       // roll-out time.
-      var dateLabel = row.ShiftEnd.ToString("MM/dd");
+      var dateLabel = row.ShiftEnd?.ToString("MM/dd") ?? "";
       using (var labelPaint = new SKPaint
       {
         Color = crewLabelColor,
@@ -795,11 +795,11 @@ public class ShiftStatsComponent : IComponent
     ];
   }
 
-  private static string FormatDecimal(decimal value, int decimals)
+  private static string FormatDecimal(decimal? value, int decimals)
   {
     // Zero prints as "-", the same as a missing value, so a true zero cannot be told apart.
-    if (value == 0) return "-";
-    return decimals > 0 ? value.ToString($"F{decimals}") : value.ToString("F0");
+    if (value is null or 0) return "-";
+    return decimals > 0 ? value.Value.ToString($"F{decimals}") : value.Value.ToString("F0");
   }
 
   /// <summary>

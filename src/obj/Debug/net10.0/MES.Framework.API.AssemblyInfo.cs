@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("MES.Framework.API")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+5c805968db3daeef7f3c614cb4ceceebf99c18df")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+8588851c4b1cbe0329fcfd7b1433ea74b477861b")]
 [assembly: System.Reflection.AssemblyProductAttribute("MES.Framework.API")]
 [assembly: System.Reflection.AssemblyTitleAttribute("MES.Framework.API")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
