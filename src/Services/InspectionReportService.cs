@@ -310,7 +310,7 @@ namespace MES.Framework.API.Services
                     // The combined path is normalized first, so ".." segments are resolved before
                     // this check; any drawing that resolves outside the uploads folder, or is no
                     // longer on disk, is skipped without logging.
-                    if (!filePath.StartsWith(uploadsFolder, StringComparison.Ordinal) || !File.Exists(filePath))
+                    if (!filePath.StartsWith(Path.TrimEndingDirectorySeparator(uploadsFolder) + Path.DirectorySeparatorChar, StringComparison.Ordinal) || !File.Exists(filePath))
                         continue;
 
                     using var bitmap = Path.GetExtension(filePath).Equals(".svg", StringComparison.OrdinalIgnoreCase)
