@@ -1,0 +1,87 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using MES.Framework.API.Services;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace MES.Framework.API.Tests;
+
+/// <summary>The shift report jobs, through the program's own start on the stand-in database.</summary>
+public class ShiftReportTests(WebApplicationFactory<Program> factory) : IClassFixture<WebApplicationFactory<Program>>
+{
+    private readonly HttpClient _client = factory.CreateClient();
+
+    [Fact]
+    public async Task Mill2Pdf_ShowsEverySectionFromTheData()
+    {
+        var response = await _client.PostAsync("api/shift-reports/pdf/101", null);
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Equal("inline; filename=Mill #2 Shift Report - 10-14-2025 D-B.pdf", response.Content.Headers.NonValidated["Content-Disposition"].ToString());
+        string text = PdfText.All(await response.Content.ReadAsByteArrayAsync());
+        // Shift navigator in Eastern time, stats, heats, stacker, incentive, roll changes, delays, logbook.
+        Assert.Contains("06:00 - 18:00", text);
+        Assert.Contains("967.91", text);
+        Assert.Contains("25B4417", text);
+        Assert.Contains("Bent bars at cooling", text);
+        Assert.Contains("91.4%", text);
+        Assert.Contains("Roughing pinch roll", text);
+    }
+
+    [Fact]
+    public async Task Mill2Pdf_WithoutIncentive_LeavesTheIncentiveOut()
+    {
+        var response = await _client.PostAsync("api/shift-reports/pdf/101?includeIncentive=false", null);
+
+        string text = PdfText.All(await response.Content.ReadAsByteArrayAsync());
+        Assert.Contains("967.91", text);
+        Assert.DoesNotContain("91.4%", text);
+    }
+
+    [Theory]
+    [InlineData("api/shift-reports/pdf/999", HttpStatusCode.NotFound, "No data available for this shift")]
+    [InlineData("api/shift-reports/pdf/0", HttpStatusCode.BadRequest, "Invalid shift ID")]
+    [InlineData("api/m1-shift-reports/pdf/999", HttpStatusCode.NotFound, "")]
+    [InlineData("api/m1-shift-reports/pdf/-1", HttpStatusCode.BadRequest, "")]
+    public async Task Pdf_ErrorAnswers(string url, HttpStatusCode status, string message)
+    {
+        var response = await _client.PostAsync(url, null);
+
+        Assert.Equal(status, response.StatusCode);
+        Assert.Contains(message, await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task Preview_ReturnsTheReportData()
+    {
+        var data = await _client.GetFromJsonAsync<JsonElement>("api/shift-reports/shift-report/preview?shiftId=101");
+
+        Assert.Equal(967.91m, data.GetProperty("shiftStats").GetProperty("billetTons").GetDecimal());
+        Assert.Equal(7, data.GetProperty("campaigns").GetArrayLength());
+        Assert.Equal(4, data.GetProperty("logbook").GetArrayLength());
+    }
+
+    [Theory]
+    [InlineData(101, true)]
+    [InlineData(999, false)]
+    public async Task Validate_TellsWhetherTheShiftExists(int shiftId, bool valid)
+    {
+        var result = await _client.GetFromJsonAsync<JsonElement>($"api/shift-reports/shift-report/validate/{shiftId}");
+
+        Assert.Equal(valid, result.GetProperty("isValid").GetBoolean());
+    }
+
+    [Theory]
+    [InlineData("D", 101)]
+    [InlineData("night", 102)]
+    public async Task ShiftLookup_ByDateAndShift(string shift, int shiftId)
+    {
+        using var scope = factory.Services.CreateScope();
+        var service = scope.ServiceProvider.GetRequiredService<IShiftReportService>();
+
+        var info = await service.GetShiftInfoByDateAndShiftAsync(new DateTime(2025, 10, 14), shift);
+
+        Assert.Equal(shiftId, info?.CurrentShiftId);
+    }
+}
