@@ -39,11 +39,26 @@ public class ShiftReportTests(WebApplicationFactory<Program> factory) : IClassFi
         Assert.DoesNotContain("91.4%", text);
     }
 
+    [Fact]
+    public async Task Mill1Pdf_ShowsItsOwnSectionsFromTheData()
+    {
+        var response = await _client.PostAsync("api/m1-shift-reports/pdf/201", null);
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Equal("inline; filename=Mill #1 Shift Report - 01-15-2025 D-B.pdf", response.Content.Headers.NonValidated["Content-Disposition"].ToString());
+        string text = PdfText.All(await response.Content.ReadAsByteArrayAsync());
+        Assert.Contains("478.24", text);
+        Assert.Contains("Cooling Bed Production", text);
+        Assert.Contains("Cobble at stand 9", text);
+        Assert.Contains("75.0%", text);
+        Assert.Contains("Stand 14 drive trip", text);
+    }
+
     [Theory]
     [InlineData("api/shift-reports/pdf/999", HttpStatusCode.NotFound, "No data available for this shift")]
     [InlineData("api/shift-reports/pdf/0", HttpStatusCode.BadRequest, "Invalid shift ID")]
-    [InlineData("api/m1-shift-reports/pdf/999", HttpStatusCode.NotFound, "")]
-    [InlineData("api/m1-shift-reports/pdf/-1", HttpStatusCode.BadRequest, "")]
+    [InlineData("api/m1-shift-reports/pdf/999", HttpStatusCode.NotFound, "No data available for this shift")]
+    [InlineData("api/m1-shift-reports/pdf/-1", HttpStatusCode.BadRequest, "Invalid shift ID")]
     public async Task Pdf_ErrorAnswers(string url, HttpStatusCode status, string message)
     {
         var response = await _client.PostAsync(url, null);
