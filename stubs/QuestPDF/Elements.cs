@@ -40,8 +40,6 @@ namespace QuestPDF.Elements
             finally { Forced = previous; }
         }
 
-        public static Plan MeasureUnforced(Element element, Size space) => Measure(element, space, false);
-
         /// <summary>Draws at an offset from the current origin.</summary>
         public static void DrawAt(Element element, float x, float y, Size box)
         {

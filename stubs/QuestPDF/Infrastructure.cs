@@ -112,7 +112,7 @@ namespace QuestPDF.Elements
         {
             var root = new Slot();
             content(root);
-            var plan = Layout.MeasureUnforced(root, new Size(AvailableSize.Width, Layout.Unbounded));
+            var plan = Layout.Measure(root, new Size(AvailableSize.Width, Layout.Unbounded), false);
             return new DynamicElement(root, new Size(plan.Width, plan.Height));
         }
     }
