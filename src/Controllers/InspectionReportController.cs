@@ -58,7 +58,7 @@ namespace MES.Framework.API.Controllers
 
                 // Same as the dashboard: the service-built file name goes into the header as is,
                 // without quoting.
-                Response.Headers[HeaderNames.ContentDisposition] = "inline; filename=" + _inspectionReportService.BuildFileName(data);
+                Response.Headers[HeaderNames.ContentDisposition] = "inline; filename=\"" + _inspectionReportService.BuildFileName(data) + "\"";
                 return File(stream.ToArray(), "application/pdf");
             }
             catch (Exception ex)

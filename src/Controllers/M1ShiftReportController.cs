@@ -61,7 +61,7 @@ namespace MES.Framework.API.Controllers
                     // 03-07-2024 A-2.pdf".
                     string fileName = $"Mill #1 Shift Report - {data.ShiftInfo.CurrentProductionDate:MM-dd-yyyy} {data.ShiftInfo.CurrentShift}-{data.ShiftInfo.CurrentCrew}.pdf";
 
-                    Response.Headers[HeaderNames.ContentDisposition] = "inline; filename=" + fileName;
+                    Response.Headers[HeaderNames.ContentDisposition] = "inline; filename=\"" + fileName + "\"";
                     return File(stream.ToArray(), "application/pdf");
                 }
             }

@@ -71,7 +71,7 @@ namespace MES.Framework.API.Controllers
                     // returned as a 500.
                     string fileName = $"Mill #2 Shift Report - {data.ShiftInfo.CurrentProductionDate:MM-dd-yyyy} {data.ShiftInfo.CurrentShift}-{data.ShiftInfo.CurrentCrew}.pdf";
 
-                    Response.Headers[HeaderNames.ContentDisposition] = "inline; filename=" + fileName;
+                    Response.Headers[HeaderNames.ContentDisposition] = "inline; filename=\"" + fileName + "\"";
                     return File(stream.ToArray(), "application/pdf");
                 }
             }

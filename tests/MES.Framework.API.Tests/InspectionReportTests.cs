@@ -21,7 +21,7 @@ public class InspectionReportTests(WebApplicationFactory<Program> factory) : ICl
             new { StartDate = "2026-03-01T00:00:00-05:00", EndDate = "2026-03-08T00:00:00-05:00", SurfaceDefectNames = new[] { "Scale", "Seam" } });
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        Assert.Matches(@"^inline; filename=Inspections Report - \d\d-\d\d-\d{4} \d{4}\.pdf$", response.Content.Headers.NonValidated["Content-Disposition"].ToString());
+        Assert.Matches(@"^inline; filename=""Inspections Report - \d\d-\d\d-\d{4} \d{4}\.pdf""$", response.Content.Headers.NonValidated["Content-Disposition"].ToString());
         var pages = PdfText.Pages(await response.Content.ReadAsByteArrayAsync());
         Assert.True(pages.Count >= 3);
         Assert.Contains("Surface defects: Scale, Seam", pages[0]);

@@ -18,7 +18,7 @@ public class ShiftReportTests(WebApplicationFactory<Program> factory) : IClassFi
         var response = await _client.PostAsync("api/shift-reports/pdf/101", null);
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        Assert.Equal("inline; filename=Mill #2 Shift Report - 10-14-2025 D-B.pdf", response.Content.Headers.NonValidated["Content-Disposition"].ToString());
+        Assert.Equal("inline; filename=\"Mill #2 Shift Report - 10-14-2025 D-B.pdf\"", response.Content.Headers.NonValidated["Content-Disposition"].ToString());
         string text = PdfText.All(await response.Content.ReadAsByteArrayAsync());
         // Shift navigator in Eastern time, stats, heats, stacker, incentive, roll changes, delays, logbook.
         Assert.Contains("06:00 - 18:00", text);
@@ -45,7 +45,7 @@ public class ShiftReportTests(WebApplicationFactory<Program> factory) : IClassFi
         var response = await _client.PostAsync("api/m1-shift-reports/pdf/201", null);
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        Assert.Equal("inline; filename=Mill #1 Shift Report - 01-15-2025 D-B.pdf", response.Content.Headers.NonValidated["Content-Disposition"].ToString());
+        Assert.Equal("inline; filename=\"Mill #1 Shift Report - 01-15-2025 D-B.pdf\"", response.Content.Headers.NonValidated["Content-Disposition"].ToString());
         string text = PdfText.All(await response.Content.ReadAsByteArrayAsync());
         Assert.Contains("478.24", text);
         Assert.Contains("Cooling Bed Production", text);
