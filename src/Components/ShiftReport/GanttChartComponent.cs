@@ -205,7 +205,7 @@ namespace MES.Framework.API.Components.ShiftReport
                 var clippedRight = endEst > _shiftEnd;
                 
                 // Create path with rounded corners, but open left/right edges if clipped
-                var barPath = CreateRoundedRectPath(barRect, 3f, clippedLeft, clippedRight);
+                using var barPath = CreateRoundedRectPath(barRect, 3f, clippedLeft, clippedRight);
                 using (var barPaint = new SKPaint
                 {
                     Color = barColor,
@@ -225,7 +225,7 @@ namespace MES.Framework.API.Components.ShiftReport
                 })
                 {
                     // Create border path with same clipping logic
-                    var borderPath = CreateRoundedRectPath(barRect, 3f, clippedLeft, clippedRight);
+                    using var borderPath = CreateRoundedRectPath(barRect, 3f, clippedLeft, clippedRight);
                     // The 1px-inset rectangle is subtracted from the outline so the stroke on a
                     // cut edge is removed, showing the bar as continuing beyond the window. The
                     // top and bottom strokes stay because the inset is horizontal only.
@@ -238,7 +238,7 @@ namespace MES.Framework.API.Components.ShiftReport
                             clippedRight ? barRect.Right - 1f : barRect.Right,
                             barRect.Bottom
                         );
-                        var clippedPath = new SKPath();
+                        using var clippedPath = new SKPath();
                         clippedPath.AddRect(clippedRect);
                         borderPath.Op(clippedPath, SKPathOp.Difference);
                     }
@@ -561,16 +561,18 @@ namespace MES.Framework.API.Components.ShiftReport
             // Draw Sections label on left
             DrawSectionLabel(canvas, 10f, 160f, "Sections");
             
-            // Group production rows by section to find section boundaries
-            var sections = allProduction
-                .Where(p => !string.IsNullOrEmpty(p.SectionName))
-                .GroupBy(p => new { p.SectionId, p.SectionName })
+            // Group production rows by section run to find section boundaries. In start order, a
+            // section that comes back after another one starts a new run, so bands never overlap.
+            var named = allProduction.Where(p => !string.IsNullOrEmpty(p.SectionName)).OrderBy(p => p.Start).ToList();
+            var sections = named
+                .Select((p, i) => (Row: p, Run: named.Take(i + 1).Where((q, j) => j == 0 || q.SectionId != named[j - 1].SectionId).Count()))
+                .GroupBy(x => new { x.Row.SectionId, x.Row.SectionName, x.Run })
                 .Select(g => new
                 {
                     SectionId = g.Key.SectionId,
                     SectionName = g.Key.SectionName,
-                    MinStart = g.Min(p => ToEasternTime(p.Start)),
-                    MaxEnd = g.Max(p => ToEasternTime(p.End))
+                    MinStart = g.Min(x => ToEasternTime(x.Row.Start)),
+                    MaxEnd = g.Max(x => ToEasternTime(x.Row.End))
                 })
                 .ToList();
             
@@ -932,7 +934,7 @@ namespace MES.Framework.API.Components.ShiftReport
             float bottomRightRadius = openRight ? 0f : radius;
             float bottomLeftRadius = openLeft ? 0f : radius;
             
-            var roundRect = new SKRoundRect();
+            using var roundRect = new SKRoundRect();
             roundRect.SetRectRadii(rect, new SKPoint[]
             {
                 new SKPoint(topLeftRadius, topLeftRadius), // X and Y radius for top-left corner
