@@ -4,6 +4,8 @@ using System.Text.Json;
 using MES.Framework.API.Services;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
+using UglyToad.PdfPig;
+using UglyToad.PdfPig.Graphics.Colors;
 
 namespace MES.Framework.API.Tests;
 
@@ -52,6 +54,33 @@ public class ShiftReportTests(WebApplicationFactory<Program> factory) : IClassFi
         Assert.Contains("Cobble at stand 9", text);
         Assert.Contains("75.0%", text);
         Assert.Contains("Stand 14 drive trip", text);
+    }
+
+    [Fact]
+    public async Task Mill2Pdf_ColoursGaugeValuesAndCrewBarsByTheirOwnScale()
+    {
+        var response = await _client.PostAsync("api/shift-reports/pdf/101", null);
+
+        using var pdf = PdfDocument.Open(await response.Content.ReadAsByteArrayAsync());
+        var page = pdf.GetPages().Single(p => p.GetWords().Any(w => w.Text == "9.97"));
+        var words = page.GetWords().ToList();
+        // Uptime 9.97 h (thresholds 9 and 10 h) and push rate 43.3 billets/h (40 and 44) sit in the
+        // soft green zone, where their needles point.
+        Assert.Equal("8BC34A", Hex(words.Single(w => w.Text == "9.97").Letters[0].Color));
+        Assert.Contains("8BC34A", words.Where(w => w.Text == "43.3").Select(w => Hex(w.Letters[0].Color)));
+        // Crew D's 39.6 billets/h lies between the 36 and 40 thresholds, so its bar is yellow.
+        var label = words.Single(w => w.Text == "39.6").BoundingBox;
+        var bar = page.ExperimentalAccess.Paths
+            .Where(p => p.IsFilled && p.GetBoundingRectangle()!.Value.Top < label.Bottom
+                && Math.Abs(p.GetBoundingRectangle()!.Value.Centroid.X - label.Centroid.X) < 1)
+            .MaxBy(p => p.GetBoundingRectangle()!.Value.Top)!;
+        Assert.Equal("FFC107", Hex(bar.FillColor!));
+    }
+
+    private static string Hex(IColor color)
+    {
+        var (r, g, b) = color.ToRGBValues();
+        return $"{(int)Math.Round(r * 255):X2}{(int)Math.Round(g * 255):X2}{(int)Math.Round(b * 255):X2}";
     }
 
     [Theory]

@@ -46,9 +46,9 @@ namespace MES.Framework.API.Components.ShiftReport
             // Use displayThresholds for weird check to match displayValue
             bool isWeird = actualThresholds.Weird > 0 && actualValue >= actualThresholds.Weird;
 
-            // Color comes from the raw value, tested against the display thresholds. The needle
+            // Color comes from the shown value, tested against the display thresholds. The needle
             // uses the raw value with the raw thresholds, and the text uses the display value.
-            string valueColorHex = GetValueColor(value, actualThresholds); // Original value, display thresholds
+            string valueColorHex = GetValueColor(actualValue, actualThresholds);
 
             // Calculate dynamic heights
             float headerHeight = 44f;

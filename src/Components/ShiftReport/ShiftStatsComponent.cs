@@ -567,7 +567,7 @@ public class ShiftStatsComponent : IComponent
       // non-negative.
       var barColor = row.PushRate is null || row.PushRate <= 0 || row.PushRatePct is null || row.PushRatePct < 0
         ? "#BDBDBD"
-        : GetPushRateColor(row.PushRatePct.Value, _kpi!);
+        : GetPushRateColor(row.PushRate.Value, _kpi!);
 
       var barY = chartBottom - barHeight;
       var barRect = new SKRect(left, barY, left + barWidthFinal, chartBottom);

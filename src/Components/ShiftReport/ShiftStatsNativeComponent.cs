@@ -298,10 +298,10 @@ public class ShiftStatsNativeComponent : IComponent
 
     private void GaugeCard(IContainer container, GaugeConfig g)
     {
-        // The zone colour of the value text is checked against DisplayThresholds when they are
-        // set, otherwise against Thresholds. The arcs and needle always use Thresholds.
+        // The zone colour of the value text is the shown value checked against DisplayThresholds
+        // when they are set, otherwise against Thresholds. The arcs and needle always use Thresholds.
         var t = g.DisplayThresholds ?? g.Thresholds;
-        var zoneHex = GetValueColor(g.Value, t);
+        var zoneHex = GetValueColor(g.DisplayValue ?? g.Value, t);
         // Detail pairs whose label and value are both empty are dropped. The separator and detail
         // block appear only if at least one pair remains.
         var details = g.Details.FindAll(d => !string.IsNullOrEmpty(d.Item1) || !string.IsNullOrEmpty(d.Item2));
@@ -805,10 +805,10 @@ public class ShiftStatsNativeComponent : IComponent
                 // barWidth is subtracted from the usable height to leave room for the value label
                 // above even the tallest bar. The 3 pt minimum keeps tiny rates visible.
                 barH = Math.Max((barAreaH - barWidth) * Math.Min(ratio, 1f), 3f);
-                // Bar colour follows the crew's percentage of target, checked against the
-                // push-rate thresholds. A missing or negative percentage gives grey.
+                // Bar colour follows the crew's push rate, checked against the push-rate
+                // thresholds. A missing or negative percentage gives grey.
                 barColor = crew.PushRatePct.HasValue && crew.PushRatePct.Value >= 0
-                    ? GetPushRateColor(crew.PushRatePct.Value, _kpi)
+                    ? GetPushRateColor(crew.PushRate.Value, _kpi)
                     : "#BDBDBD";
             }
 
