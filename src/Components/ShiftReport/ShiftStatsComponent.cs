@@ -28,6 +28,8 @@ public class ShiftStatsComponent : IComponent
   private const float TOTAL_WIDTH = 1500f;
   private const float BASE_HEIGHT = 408f;
   private const float BOTTOM_ROW_HEIGHT = 360f;
+  // The two stacked summary cards: a 5 px margin, 7 rows (240), a 10 px gap and 9 rows (304).
+  private const float SUMMARY_HEIGHT = 5f + 240f + 10f + 304f;
   private const float SUMMARY_WIDTH = 380f;
   private const float SUMMARY_PADDING = 10f;
   private const float KPI_LEFT = 400f;
@@ -58,9 +60,10 @@ public class ShiftStatsComponent : IComponent
     var hasPushRateData = _pushRateData.Count > 0;
     var hasBottomRow = hasRollingTime || hasIncentive || hasPushRateData;
     var rollingTimeHeight = BASE_HEIGHT;
-    // The canvas is 778 px tall when any bottom panel is present (408 + 10 + 360) and 408 px
-    // otherwise, so the bottom row only takes space when it has something to draw.
-    var height = hasBottomRow ? rollingTimeHeight + 10 + BOTTOM_ROW_HEIGHT : BASE_HEIGHT;
+    // The canvas is 778 px tall when any bottom panel is present (408 + 10 + 360) and otherwise
+    // just tall enough for the 559 px of summary cards, so the bottom row only takes space when it
+    // has something to draw.
+    var height = hasBottomRow ? rollingTimeHeight + 10 + BOTTOM_ROW_HEIGHT : Math.Max(BASE_HEIGHT, SUMMARY_HEIGHT);
 
     using var bitmap = new SKBitmap((int)TOTAL_WIDTH, (int)height);
     using var canvas = new SKCanvas(bitmap);
