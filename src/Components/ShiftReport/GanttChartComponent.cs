@@ -561,11 +561,15 @@ namespace MES.Framework.API.Components.ShiftReport
             // Draw Sections label on left
             DrawSectionLabel(canvas, 10f, 160f, "Sections");
             
-            // Group production rows by section run to find section boundaries. In start order, a
-            // section that comes back after another one starts a new run, so bands never overlap.
-            var named = allProduction.Where(p => !string.IsNullOrEmpty(p.SectionName)).OrderBy(p => p.Start).ToList();
+            // Group production rows by section run to find section boundaries. The rows are in start
+            // order, and a section that comes back after another one starts a new run, so bands never
+            // overlap. A run is numbered by the index of its first row.
+            var named = allProduction.Where(p => !string.IsNullOrEmpty(p.SectionName)).ToList();
+            var runs = new int[named.Count];
+            for (var i = 1; i < named.Count; i++)
+                runs[i] = named[i].SectionId == named[i - 1].SectionId ? runs[i - 1] : i;
             var sections = named
-                .Select((p, i) => (Row: p, Run: named.Take(i + 1).Where((q, j) => j == 0 || q.SectionId != named[j - 1].SectionId).Count()))
+                .Select((p, i) => (Row: p, Run: runs[i]))
                 .GroupBy(x => new { x.Row.SectionId, x.Row.SectionName, x.Run })
                 .Select(g => new
                 {
