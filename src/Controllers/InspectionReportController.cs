@@ -56,8 +56,7 @@ namespace MES.Framework.API.Controllers
                 document.GeneratePdf(stream);
                 stream.Position = 0;
 
-                // Same as the dashboard: the service-built file name goes into the header as is,
-                // without quoting.
+                // The service-built file name holds spaces, so it goes into the header quoted.
                 Response.Headers[HeaderNames.ContentDisposition] = "inline; filename=\"" + _inspectionReportService.BuildFileName(data) + "\"";
                 return File(stream.ToArray(), "application/pdf");
             }
