@@ -414,7 +414,7 @@ namespace MES.Framework.API.Services
             var campaigns = new List<CampaignRow>();
             var delays = new List<DelayRow>();
             var productionSummary = new List<ProductionSummaryRow>();
-            RollingTimeRow productionTarget = null;
+            RollingTimeRow rollingTime = null;
             var uninstalledCarriers = new List<CarrierChangeRow>();
             var installedCarriers = new List<CarrierChangeRow>();
             var passChanges = new List<PassChangeRow>();
@@ -438,7 +438,7 @@ namespace MES.Framework.API.Services
                 // lists, zeroed stats and KPI objects, and null rolling time and incentive. The
                 // PDF components get these instead of failing.
                 if (response?.Tables == null || response.Tables.Count == 0)
-                    return (stats, kpi, gantt, campaigns, delays, productionSummary, productionTarget,
+                    return (stats, kpi, gantt, campaigns, delays, productionSummary, rollingTime,
                             uninstalledCarriers, installedCarriers, passChanges, incentive, stackerBundles, pushRateData);
 
                 // Table 0 – ShiftStats
@@ -691,7 +691,7 @@ namespace MES.Framework.API.Services
                     var row = response.Tables[7].Rows[0];
                     if (row != null)
                     {
-                        productionTarget = new RollingTimeRow
+                        rollingTime = new RollingTimeRow
                         {
                             TargetedRollingTimeSecs = GetNullableInt(row, "TargetedRollingTimeSecs"),
                             ExpectedRollOutTime = GetNullableDateTime(row, "ExpectedRollOutTime"),
@@ -916,7 +916,7 @@ namespace MES.Framework.API.Services
                 throw new Exception($"Error calling M2.GetShiftReport: {ex.Message}", ex);
             }
 
-            return (stats, kpi, gantt, campaigns, delays, productionSummary, productionTarget,
+            return (stats, kpi, gantt, campaigns, delays, productionSummary, rollingTime,
                     uninstalledCarriers, installedCarriers, passChanges, incentive, stackerBundles, pushRateData);
         }
 
