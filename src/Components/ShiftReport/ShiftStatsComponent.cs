@@ -59,11 +59,10 @@ public class ShiftStatsComponent : IComponent
     var hasIncentive = _incentive is not null;
     var hasPushRateData = _pushRateData.Count > 0;
     var hasBottomRow = hasRollingTime || hasIncentive || hasPushRateData;
-    var rollingTimeHeight = BASE_HEIGHT;
     // The canvas is 778 px tall when any bottom panel is present (408 + 10 + 360) and otherwise
     // just tall enough for the 559 px of summary cards, so the bottom row only takes space when it
     // has something to draw.
-    var height = hasBottomRow ? rollingTimeHeight + 10 + BOTTOM_ROW_HEIGHT : Math.Max(BASE_HEIGHT, SUMMARY_HEIGHT);
+    var height = hasBottomRow ? BASE_HEIGHT + 10 + BOTTOM_ROW_HEIGHT : Math.Max(BASE_HEIGHT, SUMMARY_HEIGHT);
 
     using var bitmap = new SKBitmap((int)TOTAL_WIDTH, (int)height);
     using var canvas = new SKCanvas(bitmap);
@@ -100,7 +99,7 @@ public class ShiftStatsComponent : IComponent
     {
       // The bottom row starts at 418, 10 px below the base area, and reuses the gauge width so its
       // panels line up under the gauges.
-      var bottomY = rollingTimeHeight + 10;
+      var bottomY = BASE_HEIGHT + 10;
       var bottomWidth = gaugeWidth;
       var bottomIdx = 0;
 
@@ -150,7 +149,7 @@ public class ShiftStatsComponent : IComponent
 
     // ----- Card 1: Production Stats -----
     var card1Y = cardMargin;
-    var card1Height = BOTTOM_ROW_HEIGHT;
+    var card1Width = BOTTOM_ROW_HEIGHT;
     var innerX = SUMMARY_PADDING;
     var gap = 10f;
 
@@ -171,11 +170,11 @@ public class ShiftStatsComponent : IComponent
     };
     // The third argument of DrawCard is the width, so both cards are 360 px wide, spanning x 10 to
     // 370, left of KPI_LEFT. Seven rows make the card 240 px tall, which puts card 2 at y = 255.
-    var prodHeight = DrawCard(canvas, innerX, card1Y, card1Height, prodRows);
+    var prodHeight = DrawCard(canvas, innerX, card1Y, card1Width, prodRows);
 
     // ----- Card 2: Misc Stats -----
     var card2Y = card1Y + prodHeight + gap;
-    var card2Height = BOTTOM_ROW_HEIGHT;
+    var card2Width = BOTTOM_ROW_HEIGHT;
 
     var miscRows = new List<(string Label, string Value, string? Color)>
     {
@@ -189,7 +188,7 @@ public class ShiftStatsComponent : IComponent
       ("TPH Target", FormatDecimal(_stats.TargetTPH, 1), null),
       ("TPH Budget", FormatDecimal(_stats.BudgetTPH, 1), null),
     };
-    DrawCard(canvas, innerX, card2Y, card2Height, miscRows);
+    DrawCard(canvas, innerX, card2Y, card2Width, miscRows);
   }
 
   // ---------- Card drawing ---------- 
@@ -257,7 +256,7 @@ public class ShiftStatsComponent : IComponent
     // This is the time left as a percent of the targeted rolling time, e.g. 1800 s left of 3600 s
     // gives 50. With no target, any time left counts as a full ring. The value can pass 100, and
     // the arc clamps it below.
-    var atervalPct = targetSecs > 0 ? (timeLeft / (double)targetSecs) * 100.0 : timeLeft > 0 ? 100.0 : 0.0;
+    var timeLeftPct = targetSecs > 0 ? (timeLeft / (double)targetSecs) * 100.0 : timeLeft > 0 ? 100.0 : 0.0;
     // Any colour key other than the five listed, null included, falls through to red.
     var timerColor = GetTimerColor(_rollingTime.TimeLeftColor);
 
@@ -300,7 +299,7 @@ public class ShiftStatsComponent : IComponent
       canvas.DrawCircle(cx, cy, ringRadius, ringPaint);
 
     // ring progress
-    if (atervalPct > 0)
+    if (timeLeftPct > 0)
     {
       using var arcPaint = new SKPaint
       {
@@ -311,7 +310,7 @@ public class ShiftStatsComponent : IComponent
         StrokeCap = SKStrokeCap.Round
       };
       var arcRect = new SKRect(cx - ringRadius, cy - ringRadius, cx + ringRadius, cy + ringRadius);
-      var sweepAngle = (float)(Math.Min(atervalPct, 100) * 3.6);
+      var sweepAngle = (float)(Math.Min(timeLeftPct, 100) * 3.6);
       // The arc starts at -90 degrees, which is 12 o'clock, and sweeps clockwise at 3.6 degrees
       // per percent, so 100 percent closes the ring.
       canvas.DrawArc(arcRect, -90, sweepAngle, false, arcPaint);
@@ -538,7 +537,7 @@ public class ShiftStatsComponent : IComponent
     var chartBottom = y + totalHeight - 50; // leave room for labels
     var chartHeight = chartBottom - chartTop;
 
-    var barWidth = 22f;
+    var valueLabelRoom = 22f;
     // The maximum is at least 1, so scaleFactor is never zero. A null push rate counts as 0 when
     // finding it.
     var maxVal = Math.Max(1m, _pushRateData.Max(r => r.PushRate ?? 0));
@@ -551,20 +550,20 @@ public class ShiftStatsComponent : IComponent
     // With a 267.5 px card the chart is 247.5 px wide. Five crews give 49.5 px slots and bars 55 %
     // of that, about 27.2 px.
     var barSlot = chartWidth / count;
-    var barWidthFinal = barSlot * 0.55f;
+    var barWidth = barSlot * 0.55f;
 
     for (var i = 0; i < count; i++)
     {
       var row = _pushRateData[i];
       var centerX = x + 10 + barSlot * i + barSlot / 2;
-      var left = centerX - barWidthFinal / 2;
+      var left = centerX - barWidth / 2;
 
       // A missing or non-positive rate draws a fixed grey stub at 15 % of chart height. Otherwise
       // the bar is scaled into chartHeight less 22 px of room for the value text (246 - 22 = 224
       // px for a 360 px card) and is never shorter than 4 px.
       var barHeight = row.PushRate is null || row.PushRate <= 0
         ? chartHeight * 0.15f
-        : Math.Max((chartHeight - barWidth) * Math.Min((float)row.PushRate.Value / scaleFactor, 1.0f), 4f);
+        : Math.Max((chartHeight - valueLabelRoom) * Math.Min((float)row.PushRate.Value / scaleFactor, 1.0f), 4f);
 
       // The bar is grey unless both the rate is positive and its percent is present and
       // non-negative.
@@ -573,7 +572,7 @@ public class ShiftStatsComponent : IComponent
         : GetPushRateColor(row.PushRate.Value, _kpi!);
 
       var barY = chartBottom - barHeight;
-      var barRect = new SKRect(left, barY, left + barWidthFinal, chartBottom);
+      var barRect = new SKRect(left, barY, left + barWidth, chartBottom);
 
       using (var barPaint = new SKPaint { Color = SKColor.Parse(barColor), Style = SKPaintStyle.Fill, IsAntialias = true })
         canvas.DrawRoundRect(barRect, 4, 4, barPaint);
