@@ -106,7 +106,7 @@ public class ShiftStatsNativeComponent : IComponent
             col.Item().Row(row =>
             {
                 row.RelativeItem(1).Element(x => SummaryCard(x, prodRows));
-                row.ConstantItem(6);
+                row.ConstantItem(CARD_GAP);
                 row.RelativeItem(1).Element(x => SummaryCard(x, perfRows));
             });
         });
@@ -143,7 +143,7 @@ public class ShiftStatsNativeComponent : IComponent
             // present share the width equally.
             if (hasIncentive || hasRollingTime || hasPushRate)
             {
-                col.Item().Height(6);
+                col.Item().Height(CARD_GAP);
                 // Bottom row - force minimum space so this row is never stranded alone
                 col.Item().EnsureSpace(160).Row(br =>
                 {
@@ -195,16 +195,16 @@ public class ShiftStatsNativeComponent : IComponent
         {
             // This row and most performance rows are not checked against hidden fields. Among the
             // performance rows, only Cobbles is checked.
-            prodRows.Add(("Min Push Time", FormatSecondsDuration(_stats.MinPushTimeSeconds), null!));
+            prodRows.Add(("Min Push Time", FormatSecondsDuration(_stats.MinPushTimeSeconds), null));
             perfRows =
             [
                 ("Production", ShiftReportNumberFormatter.PercentFixedWhen(_stats.HoursActual > 0, _stats.Production, 2), "#4CAF50"),
                 ("Delays", ShiftReportNumberFormatter.PercentFixedWhen(_stats.HoursActual > 0, _stats.Delays, 2), "#F44336"),
                 ("Gap Time", ShiftReportNumberFormatter.PercentFixedWhen(_stats.HoursActual > 0, _stats.GapTime, 2), "#9E9E9E"),
-                ("Hrs Actual", ShiftReportNumberFormatter.Fixed(_stats.HoursActual, 2), null!),
-                ("TPH Actual", ShiftReportNumberFormatter.FixedWhen(_stats.HoursActual > 0, _stats.TPH, 2), null!),
-                ("TPH Target", ShiftReportNumberFormatter.Fixed(_stats.TargetTPH, 2), null!),
-                ("Max Push Time", FormatSecondsDuration(_stats.MaxPushTimeSeconds), null!),
+                ("Hrs Actual", ShiftReportNumberFormatter.Fixed(_stats.HoursActual, 2), null),
+                ("TPH Actual", ShiftReportNumberFormatter.FixedWhen(_stats.HoursActual > 0, _stats.TPH, 2), null),
+                ("TPH Target", ShiftReportNumberFormatter.Fixed(_stats.TargetTPH, 2), null),
+                ("Max Push Time", FormatSecondsDuration(_stats.MaxPushTimeSeconds), null),
             ];
         }
         else if (_summaryLayout == SummaryLayout.Mill2Pdf)
@@ -217,12 +217,12 @@ public class ShiftStatsNativeComponent : IComponent
             [
                 ("Production", ShiftReportNumberFormatter.PercentFixedWhen(_stats.HoursActual > 0, _stats.Production, 2), "#4CAF50"),
                 ("Delays", ShiftReportNumberFormatter.PercentFixedWhen(_stats.HoursActual > 0, _stats.Delays, 2), "#F44336"),
-                ("Cobbles", ValueOrHidden("Cobbles", _stats.TotalCobbles.ToString()), null!),
-                ("Hrs Actual", ShiftReportNumberFormatter.Fixed(_stats.HoursActual, 2), null!),
-                ("TPH Actual", ShiftReportNumberFormatter.FixedWhen(_stats.HoursActual > 0, _stats.TPH, 2), null!),
-                ("TPH Target", ShiftReportNumberFormatter.Fixed(_stats.TargetTPH, 2), null!),
-                ("Min Push Time", FormatSecondsDuration(_stats.MinPushTimeSeconds), null!),
-                ("Max Push Time", FormatSecondsDuration(_stats.MaxPushTimeSeconds), null!),
+                ("Cobbles", ValueOrHidden("Cobbles", _stats.TotalCobbles.ToString()), null),
+                ("Hrs Actual", ShiftReportNumberFormatter.Fixed(_stats.HoursActual, 2), null),
+                ("TPH Actual", ShiftReportNumberFormatter.FixedWhen(_stats.HoursActual > 0, _stats.TPH, 2), null),
+                ("TPH Target", ShiftReportNumberFormatter.Fixed(_stats.TargetTPH, 2), null),
+                ("Min Push Time", FormatSecondsDuration(_stats.MinPushTimeSeconds), null),
+                ("Max Push Time", FormatSecondsDuration(_stats.MaxPushTimeSeconds), null),
             ];
         }
         else
@@ -563,8 +563,8 @@ public class ShiftStatsNativeComponent : IComponent
         float redStop = Stop(thr.Orange);
         float orangeStop = Stop(thr.Yellow);
         float yellowStop = Stop(thr.GreenSoft);
-        float goodStop = Stop(thr.GreenNormal);
-        float greenStop = Stop(thr.GreenHard);
+        float greenSoftStop = Stop(thr.GreenNormal);
+        float greenNormalStop = Stop(thr.GreenHard);
 
         // The red band starts at the gauge origin and ends at Orange. The Red threshold itself
         // never positions an arc. Each band ends where the next one begins, so a band whose
@@ -572,9 +572,9 @@ public class ShiftStatsNativeComponent : IComponent
         DrawArc(canvas, rect, 135f, 210f * redStop, strokeW, "#F44336"); // red
         DrawArc(canvas, rect, 135f + 210f * redStop, 210f * (orangeStop - redStop), strokeW, "#FF9800"); // orange
         DrawArc(canvas, rect, 135f + 210f * orangeStop, 210f * (yellowStop - orangeStop), strokeW, "#FFC107"); // yellow
-        DrawArc(canvas, rect, 135f + 210f * yellowStop, 210f * (goodStop - yellowStop), strokeW, "#8BC34A"); // green soft
-        DrawArc(canvas, rect, 135f + 210f * goodStop, 210f * (greenStop - goodStop), strokeW, "#4CAF50"); // green normal
-        DrawArc(canvas, rect, 135f + 210f * greenStop, 210f * (1 - greenStop), strokeW, "#2E7D32"); // green hard
+        DrawArc(canvas, rect, 135f + 210f * yellowStop, 210f * (greenSoftStop - yellowStop), strokeW, "#8BC34A"); // green soft
+        DrawArc(canvas, rect, 135f + 210f * greenSoftStop, 210f * (greenNormalStop - greenSoftStop), strokeW, "#4CAF50"); // green normal
+        DrawArc(canvas, rect, 135f + 210f * greenNormalStop, 210f * (1 - greenNormalStop), strokeW, "#2E7D32"); // green hard
 
         // Needle
         decimal needleValue = Math.Max(0m, Math.Min(value, maxValue));
@@ -637,16 +637,17 @@ public class ShiftStatsNativeComponent : IComponent
 
             // The value and unit are centred as a pair around a point 0.32 × radius right of
             // centre, not around cx. The subtitle below is centred on the same point.
-            float totalW = cx + radius * 0.32f;
+            float valueCenterX = cx + radius * 0.32f;
             var valText = displayVal.HasValue ? ShiftReportNumberFormatter.Trimmed(displayVal.Value, 2) : "-";
             // The unit is dropped when the value shows "-", so an empty gauge never reads like "-
             // TPH".
             var unitText = valText == "-" || string.IsNullOrEmpty(unit) ? "" : $" {unit}";
             float valW = valPaint.MeasureText(valText);
             float unitW = unitText.Length > 0 ? unitPaint.MeasureText(unitText) : 0;
-            // The left edge is chosen so the combined width is centred. For example, with totalW
-            // 100, a value 30 wide and a unit 20 wide, the value starts at 75 and the unit at 105.
-            float valX = totalW - (valW + unitW) / 2;
+            // The left edge is chosen so the combined width is centred. For example, with
+            // valueCenterX 100, a value 30 wide and a unit 20 wide, the value starts at 75 and the
+            // unit at 105.
+            float valX = valueCenterX - (valW + unitW) / 2;
             float valY = cy + radius * 0.56f;
             canvas.DrawText(valText, valX, valY, valPaint);
             if (unitText.Length > 0)
@@ -661,7 +662,7 @@ public class ShiftStatsNativeComponent : IComponent
                     IsAntialias = true,
                     TextAlign = SKTextAlign.Center,
                 };
-                canvas.DrawText(subtitle, totalW, valY + radius * 0.13f + 2, subPaint);
+                canvas.DrawText(subtitle, valueCenterX, valY + radius * 0.13f + 2, subPaint);
             }
         }
     }
@@ -764,7 +765,7 @@ public class ShiftStatsNativeComponent : IComponent
         float barAreaTop = barTopPad;
         float barAreaBottom = h - barBottomPad;
         float barAreaH = barAreaBottom - barAreaTop;
-        float barWidth = 12f;
+        float valueLabelRoom = 12f;
 
         // Y scale: use max pushRate * 1.2
         decimal maxPush = 1m;
@@ -802,9 +803,9 @@ public class ShiftStatsNativeComponent : IComponent
             else
             {
                 float ratio = (float)crew.PushRate.Value / yMax;
-                // barWidth is subtracted from the usable height to leave room for the value label
-                // above even the tallest bar. The 3 pt minimum keeps tiny rates visible.
-                barH = Math.Max((barAreaH - barWidth) * Math.Min(ratio, 1f), 3f);
+                // valueLabelRoom is subtracted from the usable height to leave room for the value
+                // label above even the tallest bar. The 3 pt minimum keeps tiny rates visible.
+                barH = Math.Max((barAreaH - valueLabelRoom) * Math.Min(ratio, 1f), 3f);
                 // Bar colour follows the crew's push rate, checked against the push-rate
                 // thresholds. A missing or negative percentage gives grey.
                 barColor = crew.PushRatePct.HasValue && crew.PushRatePct.Value >= 0
