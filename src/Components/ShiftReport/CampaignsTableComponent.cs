@@ -154,7 +154,7 @@ namespace MES.Framework.API.Components.ShiftReport
 							{
 								using (var paint = new SKPaint())
 								{
-									paint.Color = colors.Item2;
+									paint.Color = colors.border;
 									paint.IsAntialias = true;
 									paint.Style = SKPaintStyle.Fill;
 									canvas.DrawCircle(space.Width / 2, space.Height / 2, 4, paint);

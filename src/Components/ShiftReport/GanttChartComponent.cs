@@ -267,8 +267,7 @@ namespace MES.Framework.API.Components.ShiftReport
             container
                 .Column(col =>
                 {
-                    // The title font size reuses the DAY_LABEL_Y value, which is 14.
-                    col.Item().Text("Gantt").FontSize(DAY_LABEL_Y).Bold();
+                    col.Item().Text("Gantt").FontSize(14).Bold();
                     col.Item().Height(4);
                     col.Item().Image(imageBytes, ImageScaling.FitWidth);
                     col.Item().Height(8);
@@ -548,7 +547,7 @@ namespace MES.Framework.API.Components.ShiftReport
             using var textPaint = new SKPaint
             {
                 Color = new SKColor(80, 80, 80), // Dark gray
-                TextSize = TIME_AXIS_FONT_SIZE,
+                TextSize = ROW_LABEL_FONT_SIZE,
                 IsAntialias = true,
                 Typeface = ShiftReportSkiaFonts.Regular
             };
@@ -603,9 +602,9 @@ namespace MES.Framework.API.Components.ShiftReport
                 
                 // Use section color (same HSL algorithm as bars)
                 var colors = GetColors(section.SectionId);
-                var sectionColor = colors.Item1;
-                var sectionBorderColor = colors.Item2;
-                var textColor = colors.Item3;
+                var sectionColor = colors.background;
+                var sectionBorderColor = colors.border;
+                var textColor = colors.textColor;
                 
                 // Draw section band with rounded corners
                 using (var sectionPaint = new SKPaint
@@ -668,7 +667,7 @@ namespace MES.Framework.API.Components.ShiftReport
             using var delaysLabelPaint = new SKPaint
             {
                 Color = new SKColor(80, 80, 80), // Dark gray
-                TextSize = TIME_AXIS_FONT_SIZE,
+                TextSize = ROW_LABEL_FONT_SIZE,
                 IsAntialias = true,
                 Typeface = ShiftReportSkiaFonts.Regular
             };
@@ -725,7 +724,7 @@ namespace MES.Framework.API.Components.ShiftReport
             using var eventsLabelPaint = new SKPaint
             {
                 Color = new SKColor(80, 80, 80),
-                TextSize = TIME_AXIS_FONT_SIZE,
+                TextSize = ROW_LABEL_FONT_SIZE,
                 IsAntialias = true,
                 Typeface = ShiftReportSkiaFonts.Regular
             };
@@ -917,13 +916,13 @@ namespace MES.Framework.API.Components.ShiftReport
         private static SKColor GetBarColor(GanttProductionRow prod)
         {
             // Use HeatID at this production timestamp
-            return GetColors(prod.HeatId).Item1;
+            return GetColors(prod.HeatId).background;
         }
         
         private static SKColor GetBarBorderColor(GanttProductionRow prod)
         {
             // Use HeatID for border colors
-            return GetColors(prod.HeatId).Item2;
+            return GetColors(prod.HeatId).border;
         }
 
         /// <summary>

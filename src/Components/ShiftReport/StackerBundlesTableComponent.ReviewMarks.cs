@@ -107,7 +107,7 @@ public class StackerBundlesTableComponent : IComponent
                             {
                                 // Takes the second colour returned by
                                 // GanttChartComponent.GetColors for this heat.
-                                var ring = GanttChartComponent.GetColors(heatId.Value).Item2;
+                                var ring = GanttChartComponent.GetColors(heatId.Value).border;
                                 using var paint = new SKPaint { Color = ring, IsAntialias = true, Style = SKPaintStyle.Fill };
                                 canvas.DrawCircle(size.Width / 2, size.Height / 2, 4, paint);
                             }
@@ -141,11 +141,11 @@ public class StackerBundlesTableComponent : IComponent
 
             // For example, 2 suspicious and 1 pending gives "* 3 bundles …". Exactly 1 gives the
             // singular "bundle".
-            var shiftVariance = _bundles.Sum(b => b.HeatSuspiciousBundles);
+            var suspiciousBundles = _bundles.Sum(b => b.HeatSuspiciousBundles);
             var pendingReview = _bundles.Sum(b => b.PendingBundles);
-            if (shiftVariance + pendingReview > 0)
+            if (suspiciousBundles + pendingReview > 0)
             {
-                var awaiting = shiftVariance + pendingReview;
+                var awaiting = suspiciousBundles + pendingReview;
                 column.Item().PaddingTop(4).AlignRight().Text($"* {awaiting} {(awaiting == 1 ? "bundle" : "bundles")} awaiting review on Stacker Manager")
                     .FontSize(8)
                     .Italic()
