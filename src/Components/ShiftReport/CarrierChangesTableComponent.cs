@@ -248,8 +248,6 @@ public class CarrierChangesTableComponent : IComponent
     
     private void ComposePassChangesTable(ColumnDescriptor column)
     {
-        var passChanges = _passChanges;
-
         column.Item().Text("Pass Changes").FontSize(10).Bold();
         column.Item().Height(4);
 
@@ -283,27 +281,27 @@ public class CarrierChangesTableComponent : IComponent
 
             // One row per pass change, with no grouping by stand, so a stand can appear several
             // times.
-            foreach (var passChange in passChanges.OrderByDescending(pc => pc.StandSortOrder))
+            foreach (var passChange in _passChanges.OrderByDescending(pc => pc.StandSortOrder))
             {
-                table.Cell().BorderBottom(1).BorderColor("#e0e0e0").Padding(3).Text(passChange.StandName ?? "-").FontSize(7);
-                table.Cell().BorderBottom(1).BorderColor("#e0e0e0").Padding(3).Text(passChange.CarrierName ?? "-").FontSize(7);
-                table.Cell().BorderBottom(1).BorderColor("#e0e0e0").Padding(3).Text(passChange.TopRollName ?? "-").FontSize(7);
-                table.Cell().BorderBottom(1).BorderColor("#e0e0e0").Padding(3).Text(passChange.BottomRollName ?? "-").FontSize(7);
-                table.Cell().BorderBottom(1).BorderColor("#e0e0e0").Padding(3).Text(passChange.SectionName ?? "-").FontSize(7);
-                table.Cell().BorderBottom(1).BorderColor("#e0e0e0").Padding(3).Text(passChange.PreviousPass?.ToString() ?? "-").FontSize(7);
+                table.Cell().BorderBottom(1).BorderColor(GridColor).Padding(3).Text(passChange.StandName ?? "-").FontSize(7);
+                table.Cell().BorderBottom(1).BorderColor(GridColor).Padding(3).Text(passChange.CarrierName ?? "-").FontSize(7);
+                table.Cell().BorderBottom(1).BorderColor(GridColor).Padding(3).Text(passChange.TopRollName ?? "-").FontSize(7);
+                table.Cell().BorderBottom(1).BorderColor(GridColor).Padding(3).Text(passChange.BottomRollName ?? "-").FontSize(7);
+                table.Cell().BorderBottom(1).BorderColor(GridColor).Padding(3).Text(passChange.SectionName ?? "-").FontSize(7);
+                table.Cell().BorderBottom(1).BorderColor(GridColor).Padding(3).Text(passChange.PreviousPass?.ToString() ?? "-").FontSize(7);
                 // Previous-pass tonnage is right-aligned to line up with its right-aligned header.
                 // A null value prints "-".
                 string prevTons = passChange.PreviousPassTons.HasValue
                     ? ShiftReportNumberFormatter.LocaleFixed(passChange.PreviousPassTons.Value, 2, "-")
                     : "-";
-                table.Cell().BorderBottom(1).BorderColor("#e0e0e0").Padding(3).AlignRight().Text(prevTons).FontSize(7);
-                table.Cell().BorderBottom(1).BorderColor("#e0e0e0").Padding(3).Text(passChange.CurrentPass.ToString()).FontSize(7);
+                table.Cell().BorderBottom(1).BorderColor(GridColor).Padding(3).AlignRight().Text(prevTons).FontSize(7);
+                table.Cell().BorderBottom(1).BorderColor(GridColor).Padding(3).Text(passChange.CurrentPass.ToString()).FontSize(7);
                 // The date and time share one line here, while the carrier table splits them into
                 // two lines.
                 string timestampStr = passChange.Timestamp == null
                     ? "-"
                     : ConvertToLocalTime(passChange.Timestamp.Value).ToString("MM/dd HH:mm");
-                table.Cell().BorderBottom(1).BorderColor("#e0e0e0").Padding(3).Text(timestampStr).FontSize(7);
+                table.Cell().BorderBottom(1).BorderColor(GridColor).Padding(3).Text(timestampStr).FontSize(7);
             }
         });
     }

@@ -202,15 +202,14 @@ namespace MES.Framework.API.Components.ShiftReport
             // GreenNormal: GreenNormal to GreenHard
             // GreenHard: GreenHard to scale
 
-            decimal scale0 = scale;
             // Each t is a threshold as a fraction of the scale; with GreenHard = 80 the scale is
             // 96 and Orange = 48 gives t0 = 0.5. The fixed fallbacks apply only when the scale is
             // not positive.
-            float t0 = scale0 > 0 ? (float)(thresholds.Orange / scale0) : 0.17f;
-            float t1 = scale0 > 0 ? (float)(thresholds.Yellow / scale0) : 0.33f;
-            float t2 = scale0 > 0 ? (float)(thresholds.GreenSoft / scale0) : 0.50f;
-            float t3 = scale0 > 0 ? (float)(thresholds.GreenNormal / scale0) : 0.67f;
-            float t4 = scale0 > 0 ? (float)(thresholds.GreenHard / scale0) : 0.83f;
+            float t0 = scale > 0 ? (float)(thresholds.Orange / scale) : 0.17f;
+            float t1 = scale > 0 ? (float)(thresholds.Yellow / scale) : 0.33f;
+            float t2 = scale > 0 ? (float)(thresholds.GreenSoft / scale) : 0.50f;
+            float t3 = scale > 0 ? (float)(thresholds.GreenNormal / scale) : 0.67f;
+            float t4 = scale > 0 ? (float)(thresholds.GreenHard / scale) : 0.83f;
 
             var arcRect = new SKRect(centerX - radius, centerY - radius, centerX + radius, centerY + radius);
 
@@ -236,14 +235,13 @@ namespace MES.Framework.API.Components.ShiftReport
             decimal clampedValue = Math.Max(0, Math.Min(value, scale));
             // The value is clamped to 0..scale, so the needle stops at either end of the arc and
             // never wraps past it.
-            float valueRatio = scale0 > 0 ? (float)(clampedValue / scale0) : 0;
+            float valueRatio = scale > 0 ? (float)(clampedValue / scale) : 0;
             valueRatio = Math.Max(0, Math.Min(1, valueRatio));
 
             // A ratio of 0.5 puts the needle at 135 + 105 = 240 degrees, the top of the arc.
             float needleAngle = startAngle + sweepTotal * valueRatio;
             float needleAngleRad = needleAngle * (float)Math.PI / 180f;
             float needleLength = radius * 1.15f;  // slightly beyond arc radius
-            float needleLengthFinal = needleLength;
 
             // Triangle needle: tip and two base corners
             float baseHalfW = 4f;
@@ -252,8 +250,8 @@ namespace MES.Framework.API.Components.ShiftReport
             float perpAngle = needleAngleRad + (float)(Math.PI / 2.0);
 
             // Tip
-            float tipX = centerX + (float)Math.Cos(needleAngleRad) * needleLengthFinal;
-            float tipY = centerY + (float)Math.Sin(needleAngleRad) * needleLengthFinal;
+            float tipX = centerX + (float)Math.Cos(needleAngleRad) * needleLength;
+            float tipY = centerY + (float)Math.Sin(needleAngleRad) * needleLength;
             // Base corners
             float baseLX = centerX + (float)Math.Cos(perpAngle) * baseHalfW;
             float baseLY = centerY + (float)Math.Sin(perpAngle) * baseHalfW;

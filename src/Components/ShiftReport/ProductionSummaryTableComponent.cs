@@ -78,12 +78,12 @@ public class ProductionSummaryTableComponent : IComponent
 
         // This is an estimate with 40 points for the title and header and 14 per data row. It is
         // not a measured height, so changing font sizes or padding should be matched here.
-        float rowHeight = 40f + (_productionSummary.Count * 14f);
+        float estimatedHeight = 40f + (_productionSummary.Count * 14f);
         // ShowEntire keeps the whole table on one page. It is only applied when the estimated
         // height fits, because content taller than a page can never satisfy it. For example, 40 +
         // 50 rows × 14 = 740 still qualifies, while 51 rows gives 754 and the table is allowed to
         // split across pages.
-        var targetContainer = _productionSummary.Any() && rowHeight <= 740 ? container.ShowEntire() : container;
+        var targetContainer = _productionSummary.Any() && estimatedHeight <= 740 ? container.ShowEntire() : container;
 
         targetContainer.Column(column =>
         {
@@ -142,8 +142,7 @@ public class ProductionSummaryTableComponent : IComponent
                         // chart's colours.
                         table.Cell().BorderBottom(1).BorderColor("#e0e0e0").Padding(2).Row(cellRow =>
                         {
-                            var sectionId = row.SectionId;
-                            var (bgColor, borderColor, _) = GanttChartComponent.GetColors(sectionId);
+                            var (bgColor, borderColor, _) = GanttChartComponent.GetColors(row.SectionId);
                             cellRow.ConstantItem(10).Height(8).Canvas((canvas, size) =>
                             {
                                 using var paint = new SKPaint
