@@ -348,7 +348,7 @@ namespace MES.Framework.API.Services
             // The longer side of the SVG bounds always maps to DrawingMaxPixels, so small drawings
             // are enlarged as well as large ones shrunk. For example, 400x200 bounds give scale 4
             // and a 1600x800 bitmap.
-            var scale = DrawingMaxPixels / (float)Math.Max(bounds.Width, bounds.Height);
+            var scale = DrawingMaxPixels / Math.Max(bounds.Width, bounds.Height);
             var width = (int)Math.Ceiling(bounds.Width * scale);
             var height = (int)Math.Ceiling(bounds.Height * scale);
 

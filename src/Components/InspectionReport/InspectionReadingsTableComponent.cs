@@ -143,13 +143,13 @@ namespace MES.Framework.API.Components.InspectionReport
             // With groups, the fixed columns and unnamed items span rows 1–2. The labels of
             // grouped items sit in row 2 under their group cell. Without groups, everything is a
             // single row 1.
-            var underRow = (uint)(hasGroups ? 2 : 1);
+            var rowSpan = (uint)(hasGroups ? 2 : 1);
             // This value is used as the row index for grouped item labels, not as a span.
-            var spanRows = (uint)(hasGroups ? 2 : 1);
+            var labelRow = (uint)(hasGroups ? 2 : 1);
 
-            HeaderCell(header, 1, 1, "#", underRow);
-            HeaderCell(header, 1, 2, "Time", underRow);
-            HeaderCell(header, 1, 3, "Heat", underRow);
+            HeaderCell(header, 1, 1, "#", rowSpan);
+            HeaderCell(header, 1, 2, "Time", rowSpan);
+            HeaderCell(header, 1, 3, "Heat", rowSpan);
 
             foreach (var run in runs)
             {
@@ -160,7 +160,7 @@ namespace MES.Framework.API.Components.InspectionReport
                 {
                     for (var i = 0; i < run.Length; i++)
                     {
-                        HeaderCell(header, 1, start + (uint)i, Label(run.Start + i), underRow);
+                        HeaderCell(header, 1, start + (uint)i, Label(run.Start + i), rowSpan);
                     }
                 }
                 else
@@ -168,7 +168,7 @@ namespace MES.Framework.API.Components.InspectionReport
                     HeaderCell(header, 1, start, run.Name, 1, (uint)run.Length, isGroup: true);
                     for (var i = 0; i < run.Length; i++)
                     {
-                        HeaderCell(header, spanRows, start + (uint)i, Label(run.Start + i));
+                        HeaderCell(header, labelRow, start + (uint)i, Label(run.Start + i));
                     }
                 }
             }

@@ -68,9 +68,9 @@ public class InspectionSectionHeaderComponent : IComponent
         var heats = readings
             .Where(reading => !string.IsNullOrWhiteSpace(reading.HeatName))
             .GroupBy(reading => reading.HeatName!)
-            .Select(group => (Heat: group.Key, Checkered: group.Any(reading =>
+            .Select(group => (Heat: group.Key, Failing: group.Any(reading =>
                 reading.ValueByColumnId.Values.Any(value => value.PassFail == false))))
-            .OrderByDescending(heat => heat.Checkered)
+            .OrderByDescending(heat => heat.Failing)
             .ThenBy(heat => heat.Heat)
             .ToList();
 
@@ -81,7 +81,7 @@ public class InspectionSectionHeaderComponent : IComponent
             .SelectMany(reading => reading.Defects)
             .GroupBy(defect => defect.Name)
             .OrderByDescending(group => group.Count())
-            .Select(group => ($"{group.Key} ({group.Count()})", group.First().Color))
+            .Select(group => (Label: $"{group.Key} ({group.Count()})", group.First().Color))
             .ToList();
 
         // Counts every failed value, so one reading with two failed columns adds two, unlike the
@@ -122,7 +122,7 @@ public class InspectionSectionHeaderComponent : IComponent
                         }
 
                         var span = text.Span(heats[index].Heat).FontSize(8f);
-                        if (heats[index].Checkered)
+                        if (heats[index].Failing)
                         {
                             span.SemiBold().FontColor("#C62828");
                         }
@@ -146,7 +146,7 @@ public class InspectionSectionHeaderComponent : IComponent
 
                 foreach (var defect in defects)
                 {
-                    InspectionDefectChip.Compose(inlined.Item(), defect.Item1, defect.Item2);
+                    InspectionDefectChip.Compose(inlined.Item(), defect.Label, defect.Color);
                 }
             });
         });

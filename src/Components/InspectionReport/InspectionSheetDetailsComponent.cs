@@ -309,7 +309,7 @@ public class InspectionSheetDetailsComponent : IDynamicComponent<InspectionSheet
     /// </summary>
     private List<InspectionSheetSlice> SpanUnder(DynamicContext context, PageLayout headerPage)
     {
-        var readings = new List<Part>(headerPage.Parts);
+        var parts = new List<Part>(headerPage.Parts);
 
         // Following pages get at least a full page of room.
         float room = Math.Max(_metrics.FullHeight, context.AvailableSize.Height) + Tolerance;
@@ -330,14 +330,14 @@ public class InspectionSheetDetailsComponent : IDynamicComponent<InspectionSheet
                 break;
             }
 
-            readings.AddRange(next.Parts);
+            parts.AddRange(next.Parts);
             sheetIndex = next.SheetIndex;
             readingIndex = next.ReadingIndex;
         }
 
         // Parts of the same sheet spread over several pages are merged into one slice, in order of
         // appearance.
-        return [.. readings
+        return [.. parts
             .GroupBy(part => part.Sheet.InspectionId)
             .Select(sheet => new InspectionSheetSlice(
                 sheet.First().Sheet,
@@ -375,15 +375,15 @@ public class InspectionSheetDetailsComponent : IDynamicComponent<InspectionSheet
             {
                 if (withHeader)
                 {
-                    InspectionSectionGroup sheet = _groups[groupIndex];
+                    InspectionSectionGroup group = _groups[groupIndex];
                     List<InspectionSheetSlice> slices =
                         summary ?? [.. parts.Select(part => new InspectionSheetSlice(part.Sheet, Printed(part)))];
 
                     column
                         .Item()
                         .Component(new InspectionSectionHeaderComponent(
-                            sheet,
-                            Drawing(sheet),
+                            group,
+                            Drawing(group),
                             slices,
                             continuesOnNextPage));
 
@@ -391,13 +391,13 @@ public class InspectionSheetDetailsComponent : IDynamicComponent<InspectionSheet
                 }
 
                 // Sheets after the first are spaced apart.
-                for (int part = 0; part < parts.Count; part++)
+                for (int index = 0; index < parts.Count; index++)
                 {
-                    Part rendered = parts[part];
+                    Part rendered = parts[index];
 
                     column
                         .Item()
-                        .PaddingTop(part is 0 ? 0 : SheetGap)
+                        .PaddingTop(index is 0 ? 0 : SheetGap)
                         .Component(new InspectionReadingsTableComponent(
                             rendered.Sheet,
                             Columns(rendered.Sheet),
