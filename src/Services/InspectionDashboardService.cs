@@ -107,7 +107,7 @@ namespace MES.Framework.API.Services
                                 data.Defects.Count > 0 ? "% of all defects tagged · times tagged" : null),
                             new CardParts(
                                 DashboardFormat.WorstTitle(data.Filters),
-                                $"top {Math.Min(data.Worst.Count, 5)}",
+                                $"top {Math.Min(data.Worst.Count, WorstGroupsComponent.TopGroups)}",
                                 content => content.Component(new WorstGroupsComponent(data.Worst)),
                                 data.Worst.Count > 0 ? "% of go/no-go checks that failed per " + (data.Filters.IsEvent ? "heat" : "section") + " · failed checks" : null)));
                     });
@@ -173,13 +173,13 @@ namespace MES.Framework.API.Services
                     {
                         // The left card takes the wider share of the row.
                         row.RelativeItem(7f).Element(heading => Band(heading, top: true, bottom: false))
-                            .PaddingTop(10f)
+                            .PaddingTop(CardPadding)
                             .Element(heading => CardHeading(heading, left.Title, left.Subtitle));
                         // The gutter spacer must sit in every band row; if it were missing from
                         // one row the bands of that row would shift and the frame would break.
                         row.ConstantItem(CardPadding);
                         row.RelativeItem(5f).Element(heading => Band(heading, top: true, bottom: false))
-                            .PaddingTop(10f)
+                            .PaddingTop(CardPadding)
                             .Element(heading => CardHeading(heading, right.Title, right.Subtitle));
                     });
 

@@ -131,7 +131,7 @@ public class FindingRateChartComponent : IComponent
 
     private void DrawSeries(SKCanvas canvas, float plotWidth, float plotHeight, string color, List<double?> rates)
     {
-        var fill = SKColor.Parse(color);
+        var seriesColor = SKColor.Parse(color);
         var points = new List<SKPoint?>();
         for (var index = 0; index < rates.Count; index++)
         {
@@ -151,7 +151,7 @@ public class FindingRateChartComponent : IComponent
         // to join.
         if (plotted.Count > 1)
         {
-            using var guide = new SKPaint { Color = fill.WithAlpha(115), IsAntialias = true, StrokeWidth = 1f, Style = SKPaintStyle.Stroke, PathEffect = SKPathEffect.CreateDash(new[] { 3f, 3f }, 0) };
+            using var guide = new SKPaint { Color = seriesColor.WithAlpha(115), IsAntialias = true, StrokeWidth = 1f, Style = SKPaintStyle.Stroke, PathEffect = SKPathEffect.CreateDash(new[] { 3f, 3f }, 0) };
             using var path = new SKPath();
             path.MoveTo(plotted[0]);
             for (var index = 1; index < plotted.Count; index++)
@@ -162,7 +162,7 @@ public class FindingRateChartComponent : IComponent
             canvas.DrawPath(path, guide);
         }
 
-        using var line = new SKPaint { Color = fill, IsAntialias = true, StrokeWidth = 1.6f, Style = SKPaintStyle.Stroke };
+        using var line = new SKPaint { Color = seriesColor, IsAntialias = true, StrokeWidth = 1.6f, Style = SKPaintStyle.Stroke };
         // Solid segments only join neighbouring buckets that both have a rate, so gaps show only
         // the dashed guide.
         for (var index = 1; index < points.Count; index++)
@@ -173,11 +173,11 @@ public class FindingRateChartComponent : IComponent
             }
         }
 
-        using var fillColor = new SKPaint { Color = fill, IsAntialias = true, Style = SKPaintStyle.Fill };
+        using var markerFill = new SKPaint { Color = seriesColor, IsAntialias = true, Style = SKPaintStyle.Fill };
         using var ring = new SKPaint { Color = SKColors.White, IsAntialias = true, StrokeWidth = 1.2f, Style = SKPaintStyle.Stroke };
         foreach (var point in plotted)
         {
-            canvas.DrawCircle(point, SymbolRadius, fillColor);
+            canvas.DrawCircle(point, SymbolRadius, markerFill);
             // The white ring drawn over the filled dot separates the markers from the lines
             // beneath them.
             canvas.DrawCircle(point, SymbolRadius, ring);

@@ -63,8 +63,8 @@ public class WorstGroupsComponent : IComponent
 
         // Name column width follows the longest name but is capped, so a long name cannot squeeze
         // the bars.
-        var labelColumn = Math.Min(ranked.Max(group => nameText.MeasureText(group.Name)) + 6, MaxGutter);
-        var detailColumn = detailTexts.Max(value => valueText.MeasureText(value)) + 6;
+        var labelColumn = Math.Min(ranked.Max(group => nameText.MeasureText(group.Name)) + LabelGap, MaxGutter);
+        var detailColumn = detailTexts.Max(value => valueText.MeasureText(value)) + LabelGap;
         var plotLeft = labelColumn;
         var plotRight = width - detailColumn;
         var plotWidth = plotRight - plotLeft;
