@@ -384,8 +384,8 @@ namespace MES.Framework.API.Components.ShiftReport
                 .Select(rc =>
                 {
                     bool isInProgress = !rc.End.HasValue;
-                    bool isInSchedule = !isInProgress;
-                    bool isOverSchedule = isInSchedule && rc.ScheduledRollChangeHours > 0m && rc.ActualRollChangeHours.HasValue
+                    bool isClosed = !isInProgress;
+                    bool isOverSchedule = isClosed && rc.ScheduledRollChangeHours > 0m && rc.ActualRollChangeHours.HasValue
                         && rc.ActualRollChangeHours.Value > rc.ScheduledRollChangeHours;
                     // A missing RemainingMinutes counts as 0, which is not overdue but falls
                     // inside any non-negative warning threshold, so it shows as a warning.
@@ -782,13 +782,13 @@ namespace MES.Framework.API.Components.ShiftReport
         {
             // A recorded End means the roll change is closed. Only closed ones are judged against
             // the scheduled hours, and only open ones against remaining minutes.
-            bool isInSchedule = rc.End.HasValue;
-            bool isOverSchedule = isInSchedule && rc.ScheduledRollChangeHours > 0m && rc.ActualRollChangeHours.HasValue
+            bool isClosed = rc.End.HasValue;
+            bool isOverSchedule = isClosed && rc.ScheduledRollChangeHours > 0m && rc.ActualRollChangeHours.HasValue
                 && rc.ActualRollChangeHours.Value > rc.ScheduledRollChangeHours;
-            int remaining = !isInSchedule ? (rc.RemainingMinutes ?? 0) : 0;
-            bool isOverdue = !isInSchedule && remaining < 0;
+            int remaining = !isClosed ? (rc.RemainingMinutes ?? 0) : 0;
+            bool isOverdue = !isClosed && remaining < 0;
             int warning = rc.WarningThresholdMinutes ?? RC_DEFAULT_WARNING_MINUTES;
-            bool isWarning = !isInSchedule && !isOverdue && remaining <= warning;
+            bool isWarning = !isClosed && !isOverdue && remaining <= warning;
 
             // Red takes precedence over orange, and orange over green.
             if (isOverdue || isOverSchedule) return RcRed;
